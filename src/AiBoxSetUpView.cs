@@ -359,9 +359,7 @@ namespace DeviceManager.View
                 Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort,
                 HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_AIBRIDGE_LICENSE));
 
-
-            // The file_name sent is fixed and does not depend on the file the user picked.
-            string strPost = string.Format("{{ \"file_data\": \"{0}\", \"file_name\": \"{1}\"}}", Convert.ToBase64String(data), "license-247625999257-20230802_141624.json");
+            string strPost = string.Format("{{ \"file_data\": \"{0}\", \"file_name\": \"{1}\"}}", Convert.ToBase64String(data), fileName);
             tpInfo = new HttpSenderModel
             {
                 type = HTTP_GET_CGI.SET_AIBRIDGE_LICENSE,

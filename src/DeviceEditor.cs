@@ -114,7 +114,7 @@ namespace DeviceManager.View
             {
                 rb_DeviceType_DVR.IsChecked = true;
             }
-            else if (selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBOX)
+            else if (selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBOX || selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBRIDGE)
             {
                 rb_DeviceType_AIBOX.IsChecked = true;
             }
@@ -138,11 +138,9 @@ namespace DeviceManager.View
 
             try
             {
-                // Only a FormatException is handled; a number too large for Int32 throws
-                // OverflowException, which is not caught here.
                 deviceInfo.HTTPPort = Int32.Parse(Tv_ItemHttpPort.Text);
             }
-            catch(FormatException)
+            catch(Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 // Returning null tells every list button to do nothing.
                 deviceInfo.HTTPPort = 0;
