@@ -222,6 +222,7 @@ namespace DeviceManager.View
                     // Only the first line is read, so the license file is expected to hold the
                     // whole JSON array on one line; a multi-line array fails to parse.
                     strLine = srFile.ReadLine();
+                    srFile.Close();
 
                     if (JToken.Parse(strLine) is JArray)
                     {
@@ -257,6 +258,7 @@ namespace DeviceManager.View
                         // m_LicenseList.
                         if (split.Length != 5)
                         {
+                            srFile.Close();
                             MessageBox.Show("This is not a License file.");
                             return;
                         }
@@ -329,10 +331,10 @@ namespace DeviceManager.View
         }
 
         //  Addition String
-        private void AddJSon(JArray jarray, JObject json, string strKey)
+        private bool AddJSon(JArray jarray, JObject json, string strKey)
         {
-            // The validated license goes into the first slot whose key is empty; when none is
-            // empty the array goes out unchanged and still gets reported as uploaded.
+            // The validated license goes into the first slot whose key is empty; false when none
+            // is empty.
             foreach (JObject data in jarray)
             {
                 if (string.IsNullOrEmpty(data["key"].ToString()))
@@ -341,9 +343,10 @@ namespace DeviceManager.View
                     data["key"] = strKey;
                     data["name"] = json["name"];
                     data["valid"] = json["valid"];
-                    break;
+                    return true;
                 }
             }
+            return false;
         }
 
         private void LicenseInputAIBridge(LIST_DEVICEINFO deviceInfo, string json_data)
@@ -494,7 +497,11 @@ namespace DeviceManager.View
 
             //  Json Format에 맞게 Object Array 생성
             //  { "info": , "key": , "name": , "valid" }
-            AddJSon(inputJsonSettings, jsonInfo, tpLicenseModel.strLicense);
+            if (!AddJSon(inputJsonSettings, jsonInfo, tpLicenseModel.strLicense))
+            {
+                MessageBox.Show("License registration failed.");
+                return;
+            }
 
             strUri = string.Format("{0}://{1}:{2}/{3}",
                 Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort,
