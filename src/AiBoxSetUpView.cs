@@ -18,7 +18,7 @@ namespace DeviceManager.View
     /// </summary>
     public partial class AiBoxSetUpView : UserControl
     {
-        List<LicenseModel> arrDeviceInfo = new List<LicenseModel>();
+        List<LicenseModel> arrLicenseInfo = new List<LicenseModel>();
         private MainWindow mainWindow;
         private string fileName;
         private string fileFullName;
@@ -47,7 +47,7 @@ namespace DeviceManager.View
         {
             // Clearing and disabling first means a failed request or a null selection leaves an
             // empty, read-only view rather than the previous device's licenses.
-            arrDeviceInfo.Clear();
+            arrLicenseInfo.Clear();
             LV_LicenseList.Items.Refresh();
             Tb_AIBOX_License.IsEnabled = false;    // 라이센스 입력칸 비활성화
             FileSelectBtn.IsEnabled = false;
@@ -88,8 +88,8 @@ namespace DeviceManager.View
 
                 // The list shows only entries whose "name" is non-empty; the device returns unused
                 // slots with an empty name, and the later PUT fills one of those slots.
-                this.arrDeviceInfo = ParsingAIBoxLicense(strRetResult);
-                LV_LicenseList.ItemsSource = arrDeviceInfo;
+                this.arrLicenseInfo = ParsingAIBoxLicense(strRetResult);
+                LV_LicenseList.ItemsSource = arrLicenseInfo;
                 return;
             }
             else if (m_selectedDeviceinfo.mDeviceData.vend[2] == 3)
@@ -119,8 +119,8 @@ namespace DeviceManager.View
                     return;
                 }
 
-                this.arrDeviceInfo = ParsingAIBridgeLicense(strRetResult);
-                LV_LicenseList.ItemsSource = arrDeviceInfo;
+                this.arrLicenseInfo = ParsingAIBridgeLicense(strRetResult);
+                LV_LicenseList.ItemsSource = arrLicenseInfo;
                 return;
             }
         }
@@ -446,15 +446,15 @@ namespace DeviceManager.View
                 return;
             }
 
-            List<LicenseModel> arrDeviceInfo = new List<LicenseModel>();
-            arrDeviceInfo = ParsingAIBoxLicense(strRetResult);
+            List<LicenseModel> arrLicenseInfo = new List<LicenseModel>();
+            arrLicenseInfo = ParsingAIBoxLicense(strRetResult);
             // The raw array is kept alongside the filtered list because the PUT has to send back
             // every slot, empty ones included.
             JArray inputJsonSettings = JArray.Parse(strRetResult);
 
             // Keys are compared as exact strings, so a copy differing only in case or spacing
             // passes this check.
-            if (arrDeviceInfo.Exists(x => x.Key == tpLicenseModel.strLicense))
+            if (arrLicenseInfo.Exists(x => x.Key == tpLicenseModel.strLicense))
             {
                 MessageBox.Show("This license is already registered.");
                 return;
