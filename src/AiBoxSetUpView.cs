@@ -61,7 +61,7 @@ namespace DeviceManager.View
             
             // vend[2] selects the flow: 2 reads and writes licenses by typed key, 3 uploads a
             // license file. Any other value leaves both inputs disabled and the list empty.
-            if (m_selectedDeviceinfo.mDeviceData.vend[2] == 2)    // 장치 타입이 AIBox일 경우
+            if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBOX)    // 장치 타입이 AIBox일 경우
             {
                 //  License 화면 초기화, 라이센스 입력칸 활성화
                 Tb_AIBOX_License.IsEnabled = true;
@@ -92,7 +92,7 @@ namespace DeviceManager.View
                 LV_LicenseList.ItemsSource = arrLicenseInfo;
                 return;
             }
-            else if (m_selectedDeviceinfo.mDeviceData.vend[2] == 3)
+            else if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBRIDGE)
             {
                 //  License 화면 초기화, 파일 선택 활성화
                 FileSelectBtn.IsEnabled = true;
@@ -300,7 +300,7 @@ namespace DeviceManager.View
                 return;
             }
 
-            if (m_selectedDeviceinfo.mDeviceData.vend[2] == 2)
+            if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBOX)
             {
                 //  Aibox
                 if (string.IsNullOrEmpty(Tb_AIBOX_License.Text))
@@ -312,7 +312,7 @@ namespace DeviceManager.View
                 license.strLicense = Tb_AIBOX_License.Text;
                 LicenseInput(m_selectedDeviceinfo, license);
             }
-            else if (m_selectedDeviceinfo.mDeviceData.vend[2] == 3)
+            else if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBRIDGE)
             {
                 //  AIBridge
                 if (string.IsNullOrEmpty(fileFullName) || !fileFullName.Contains(".json") || string.IsNullOrEmpty(m_aibridge_license_json))

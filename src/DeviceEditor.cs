@@ -165,15 +165,15 @@ namespace DeviceManager.View
             // saving an AIBridge entry through it stores 2.
             if (rb_DeviceType_CAMERA.IsChecked == true)
             {
-                deviceInfo.mDeviceData.vend[2] = 0;
+                deviceInfo.mDeviceData.vend[2] = (int)DEVICE_TYPE.G_DEVICE_TYPE_CCTV;
             }
             else if (rb_DeviceType_DVR.IsChecked == true)
             {
-                deviceInfo.mDeviceData.vend[2] = 1;
+                deviceInfo.mDeviceData.vend[2] = (int)DEVICE_TYPE.G_DEVICE_TYPE_DVR;
             }
             else if (rb_DeviceType_AIBOX.IsChecked == true)
             {
-                deviceInfo.mDeviceData.vend[2] = 2;
+                deviceInfo.mDeviceData.vend[2] = (int)DEVICE_TYPE.G_DEVICE_TYPE_AIBOX;
             }
 
             return deviceInfo;
