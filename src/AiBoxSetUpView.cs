@@ -187,8 +187,7 @@ namespace DeviceManager.View
             dlg.FileName = "";
             dlg.Filter = "AIBridge License File (*.json) | *.json; ";
 
-            Nullable<bool> result = dlg.ShowDialog();
-            if (result == true)
+            if (dlg.ShowDialog() == true)
             {
                 fileName = dlg.SafeFileName;
                 fileFullName = dlg.FileName;
@@ -356,14 +355,12 @@ namespace DeviceManager.View
 
             string strRetResult = "";
 
-            HttpSenderModel tpInfo = new HttpSenderModel();
-
             string strUri = string.Format("{0}://{1}:{2}/{3}",
                 Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort,
                 HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_AIBRIDGE_LICENSE));
 
             string strPost = string.Format("{{ \"file_data\": \"{0}\", \"file_name\": \"{1}\"}}", Convert.ToBase64String(data), fileName);
-            tpInfo = new HttpSenderModel
+            HttpSenderModel tpInfo = new HttpSenderModel
             {
                 type = HTTP_GET_CGI.SET_AIBRIDGE_LICENSE,
                 strUri = strUri,
@@ -423,13 +420,11 @@ namespace DeviceManager.View
             //  Http Post to Device
             string strRetResult = "";
 
-            HttpSenderModel tpInfo = new HttpSenderModel();
-
             //  if exist license, 중복 확인
             string strUri = string.Format("{0}://{1}:{2}/{3}",
             Define.GetHttpType(m_selectedDeviceinfo.nHttpType), m_selectedDeviceinfo.IPADDR, m_selectedDeviceinfo.HTTPPort,
             HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_ADBOX_LICENSE));
-            tpInfo = new HttpSenderModel
+            HttpSenderModel tpInfo = new HttpSenderModel
             {
                 type = HTTP_GET_CGI.SET_ADBOX_LICENSE,
                 strUri = strUri,
@@ -446,8 +441,7 @@ namespace DeviceManager.View
                 return;
             }
 
-            List<LicenseModel> arrLicenseInfo = new List<LicenseModel>();
-            arrLicenseInfo = ParsingAIBoxLicense(strRetResult);
+            List<LicenseModel> arrLicenseInfo = ParsingAIBoxLicense(strRetResult);
             // The raw array is kept alongside the filtered list because the PUT has to send back
             // every slot, empty ones included.
             JArray inputJsonSettings = JArray.Parse(strRetResult);

@@ -18,7 +18,7 @@ namespace DeviceManager.View
             InitializeComponent();
             rb_itemHTTP.IsChecked = true; // default http
             rb_DeviceType_CAMERA.IsChecked = true;
-            rb_DeviceType_AIBOX.Content = (object)ConfigurationManager.AppSettings["AIBoxName"];
+            rb_DeviceType_AIBOX.Content = ConfigurationManager.AppSettings["AIBoxName"];
         }
         public void SetInit(LIST_DEVICEINFO selectedDeviceinfo)
         {
